@@ -61,6 +61,7 @@ namespace IBM.iDoctor.Transfer
                 ifs_file.Password = password;
                 ifs_file.RemoteFile = remotefile;
                 ifs_file.LocalFile = localfile;
+                ifs_file.BinaryMode = useBinary;
 
                 // Transfer the file from the IBM i.
                 ifs_file.transferFrom();
