@@ -17,12 +17,12 @@ from pyftpdlib.handlers import FTPHandler, TLS_FTPHandler
 from pyftpdlib.servers import FTPServer
 
 
-class IBMiMixin:
-    proto_cmds = dict(FTPHandler.proto_cmds)
-    proto_cmds['SITE NAMEFMT'] = dict(
-        perm=None, auth=True, arg=True,
-        help='Syntax: SITE NAMEFMT <SP> 1 (use naming format 1).')
+SITE_NAMEFMT = {'SITE NAMEFMT': dict(
+    perm=None, auth=True, arg=True,
+    help='Syntax: SITE NAMEFMT <SP> 1 (use naming format 1).')}
 
+
+class IBMiMixin:
     def ftp_SITE_NAMEFMT(self, line):
         if line.strip() == '1':
             self.respond('250 Now using naming format "1".')
@@ -31,11 +31,11 @@ class IBMiMixin:
 
 
 class IBMiFTPHandler(IBMiMixin, FTPHandler):
-    pass
+    proto_cmds = dict(FTPHandler.proto_cmds, **SITE_NAMEFMT)
 
 
 class IBMiTLSFTPHandler(IBMiMixin, TLS_FTPHandler):
-    proto_cmds = dict(TLS_FTPHandler.proto_cmds, **IBMiMixin.proto_cmds)
+    proto_cmds = dict(TLS_FTPHandler.proto_cmds, **SITE_NAMEFMT)
 
 
 class IBMiImplicitTLSFTPHandler(IBMiTLSFTPHandler):

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography;
 using Xunit;
+using static IBM.iDoctor.Tests.StandIns;
 
 namespace IBM.iDoctor.Tests
 {
@@ -12,9 +13,6 @@ namespace IBM.iDoctor.Tests
     [Collection("stand-ins")]
     public class FTPHelperTests
     {
-        private const string User = StandIns.User;
-        private const string Password = StandIns.Password;
-
         private readonly StandIns ibmi_;
 
         public FTPHelperTests(StandIns ibmi)
@@ -87,8 +85,9 @@ namespace IBM.iDoctor.Tests
 
             run("127.0.0.1", ibmi_.FtpPort.ToString(), User, "wrong", log, "0", "1", input);
 
-            Assert.Contains("Response: 530", File.ReadAllText(log));
-            Assert.Contains("Exception", File.ReadAllText(log));
+            string conversation = File.ReadAllText(log);
+            Assert.Contains("Response: 530", conversation);
+            Assert.Contains("Exception", conversation);
             Assert.False(File.Exists(ibmi_.local("never.txt")));
         }
     }

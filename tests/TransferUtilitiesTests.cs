@@ -4,6 +4,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using IBM.iDoctor.Transfer;
 using Xunit;
+using static IBM.iDoctor.Tests.StandIns;
 using static IBM.iDoctor.Transfer.TransferUtilities;
 
 namespace IBM.iDoctor.Tests
@@ -14,9 +15,6 @@ namespace IBM.iDoctor.Tests
     [Collection("stand-ins")]
     public class TransferUtilitiesTests
     {
-        private const string User = StandIns.User;
-        private const string Password = StandIns.Password;
-
         private readonly StandIns ibmi_;
 
         public TransferUtilitiesTests(StandIns ibmi)
@@ -121,7 +119,7 @@ namespace IBM.iDoctor.Tests
             Assert.Equal(RC_REMOTEFILE_NOT_FOUND, receiveSaveFile(METHOD_SSLFTP, server(METHOD_SSLFTP), User, Password, "MYLIB", "NONE", local));
             Assert.Equal(RC_LIBRARY_NOT_FOUND, sendSaveFile(METHOD_FTP, server(METHOD_FTP), User, Password, "NOLIB", "FAILURES", local));
             Assert.Equal(RC_LOCALFILE_NOT_FOUND, sendIFSFile(METHOD_FTP, true, server(METHOD_FTP), User, Password, "/home/none.txt", ibmi_.local("none.txt")));
-            Assert.Equal(RC_NO_CONNECTION, receiveIFSFile(METHOD_FTP, true, "127.0.0.1:" + StandIns.freePort(), User, Password, "/home/none.txt", local));
+            Assert.Equal(RC_NO_CONNECTION, receiveIFSFile(METHOD_FTP, true, "127.0.0.1:" + freePort(), User, Password, "/home/none.txt", local));
         }
 
         [Fact]
@@ -183,7 +181,7 @@ namespace IBM.iDoctor.Tests
         [Fact]
         public void doTransfer_goes_through_the_proxy()
         {
-            int port = StandIns.freePort();
+            int port = freePort();
             string config = ibmi_.local("tinyproxy.conf");
             string log = ibmi_.local("tinyproxy.log");
             File.WriteAllText(config, "Port " + port + "\nListen 127.0.0.1\nTimeout 60\nAllow 127.0.0.1\nLogFile \"" + log + "\"\n");
