@@ -83,11 +83,13 @@ namespace IBM.iDoctor.Tests
             File.WriteAllText(input, "0," + ibmi_.local("never.txt") + ",/home/never.txt\n");
             string log = ibmi_.local("helper-wrong.log");
 
-            run("127.0.0.1", ibmi_.FtpPort.ToString(), User, "wrong", log, "0", "1", input);
+            string output = run("127.0.0.1", ibmi_.FtpPort.ToString(), User, "wrong", log, "0", "1", input);
 
             string conversation = File.ReadAllText(log);
             Assert.Contains("Response: 530", conversation);
-            Assert.Contains("Exception", conversation);
+            Assert.Contains("FtpAuthenticationException", output);
+            // The failed login ends the run: no transfer is tried on the connection.
+            Assert.DoesNotContain("OpenRead", conversation);
             Assert.False(File.Exists(ibmi_.local("never.txt")));
         }
     }

@@ -176,6 +176,10 @@ namespace IBM.iDoctor.Tests
             Assert.Equal("served over http", File.ReadAllText(local));
             Assert.Equal(RC_SUCCESS, doTransfer("https://127.0.0.1:" + ibmi_.HttpsPort + "/home/put.txt", local, Download: false, SSL: true));
             Assert.Equal("served over http", File.ReadAllText(ibmi_.remote("home/put.txt")));
+
+            // A FileTransfer that is never given a proxy goes straight to the server.
+            new FileTransfer { URI = "http://127.0.0.1:" + ibmi_.HttpPort + "/home/page.txt", LocalFile = ibmi_.local("page-direct.txt") }.transfer();
+            Assert.Equal("served over http", File.ReadAllText(ibmi_.local("page-direct.txt")));
         }
 
         [Fact]
@@ -207,6 +211,7 @@ namespace IBM.iDoctor.Tests
             Assert.DoesNotContain("wrong", text);
             Assert.Contains("  ERROR: System.Net.WebException", text);
             Assert.EndsWith("rc=" + RC_BAD_LOGIN + "\r\n", text);
+            Assert.Equal(RC_LOGFILE_FAILURE, doTransfer(url, ibmi_.local("url.txt"), ibmi_.local("no-folder/doTransfer.log"), User, Password));
         }
     }
 }

@@ -173,7 +173,7 @@ namespace IBM.iDoctor.Transfer
                 throw new ArgumentOutOfRangeException("LocalFile");
 
             URI = URI.Trim();
-            Proxy = Proxy.Trim();
+            Proxy = (Proxy ?? "").Trim();
         }
 
         protected void getFileFromServer(WebRequest request)

@@ -517,7 +517,8 @@ namespace IBM.iDoctor.Transfer
                 try {
                     if (URI.StartsWith("ftp"))
                     {
-                        FtpStatusCode status_code = ((FtpWebResponse)e.Response).StatusCode;
+                        // No response: without a proxy nothing answered, with one the proxy wasn't found (below).
+                        FtpStatusCode status_code = e.Response == null && proxyServer == "" ? FtpStatusCode.Undefined : ((FtpWebResponse)e.Response).StatusCode;
                         switch (status_code)
                         {
                             // Don't have login credentials.
@@ -565,9 +566,9 @@ namespace IBM.iDoctor.Transfer
 
             if (logfile != "")
             {
-                File.Delete(logfile);
                 try
                 {
+                    File.Delete(logfile);
                     if (!File.Exists(logfile))
                     {
                         using (StreamWriter sw = File.CreateText(logfile))

@@ -70,6 +70,7 @@ namespace iDoctorFTPHelper
 
             } catch (Exception ex) {
                 Console.WriteLine(ex.ToString());
+                return false;
             }
 
             return true;
