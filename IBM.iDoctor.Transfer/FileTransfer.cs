@@ -110,7 +110,7 @@ namespace IBM.iDoctor.Transfer
             if (URI.StartsWith("ftp"))
             {
                 bFTP = true;
-                request = (FtpWebRequest)WebRequest.Create(URI);
+                request = WebRequest.Create(URI);
 
                 if (Download)
                     request.Method = WebRequestMethods.Ftp.DownloadFile;
@@ -119,7 +119,7 @@ namespace IBM.iDoctor.Transfer
             }
             else if (URI.StartsWith("http"))
             {
-                request = (HttpWebRequest)WebRequest.Create(URI);
+                request = WebRequest.Create(URI);
 
                 if (Download)
                     request.Method = WebRequestMethods.Http.Get;

@@ -108,7 +108,7 @@ namespace iDoctorFTPHelper
         }
 
         public void Dispose() {
-            if (m_cl != null) { ((IDisposable)m_cl).Dispose(); }
+            if (m_cl != null) { m_cl.Dispose(); }
         }
     }
 }

@@ -17,8 +17,8 @@ namespace iDoctorFTPHelper
                 //send the tracing output to the console.
                 Trace.AddListener(new System.Diagnostics.ConsoleTraceListener());
 
-                Stream traceListener;
-                if (args.Length == (8)) {
+                Stream logStream;
+                if (args.Length == 8) {
                     int arg = 0;
                     m_host = args[arg++];
                     m_port = int.Parse(args[arg++]);
@@ -44,8 +44,8 @@ namespace iDoctorFTPHelper
                     Trace.WriteLine("1=UploadFile,<localfile>,<remotefile>");
                     throw new InvalidOperationException(msg);
                 }
-                traceListener = File.Create(m_logfile);
-                if (traceListener != null) Trace.AddListener(new System.Diagnostics.TextWriterTraceListener(traceListener));
+                logStream = File.Create(m_logfile);
+                if (logStream != null) Trace.AddListener(new System.Diagnostics.TextWriterTraceListener(logStream));
 
                 Trace.WriteLine("iDoctorFTPHelper log file");
 
