@@ -101,8 +101,8 @@ namespace iDoctorFTPHelper
         /// </summary>
         public bool UploadFile(string localFile, string remotefile) {
             using (FileStream fs = File.OpenRead(localFile))
-            using (Stream proc = m_cl.OpenWrite(remotefile)) {
-                fs.CopyTo(proc);
+            using (Stream strm = m_cl.OpenWrite(remotefile)) {
+                fs.CopyTo(strm);
                 return true;
             }
         }
